@@ -386,10 +386,10 @@ namespace GartaTix.LiveUpdate.Business
                     string fileName = System.IO.Path.GetFileName(theEntry.Name);       //    得到该文件名                                                       
                     pathToZip = pathToZip.Replace(":", "$");
                     //完全拼接出文件所在文件夹的完全路径
-                    System.IO.Directory.CreateDirectory(directoryName + "\\营销工具箱");
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(directoryName, "营销工具箱"));
                     if (fileName != String.Empty) //如果不是文件夹而是文件，则开始解压
                     {
-                        using (System.IO.FileStream fs = System.IO.File.Create(directoryName + "\\营销工具箱\\" + fileName))
+                        using (System.IO.FileStream fs = System.IO.File.Create(System.IO.Path.Combine(directoryName, "营销工具箱", fileName)))
                         {
                             int size = 2048;
                             byte[] data = new byte[size];
@@ -450,7 +450,7 @@ namespace GartaTix.LiveUpdate.Business
                             Directory.CreateDirectory(SystemFilePath.DirDownload);
                         }
 
-                        webRequest.DownloadFile(fileInfo.FilePath, SystemFilePath.DirDownload + "\\营销工具箱.zip");
+                        webRequest.DownloadFile(fileInfo.FilePath, Path.Combine(SystemFilePath.DirDownload, "营销工具箱.zip"));
                         #region 进度提示
 
                         percent = i * 100 / count;
@@ -465,15 +465,15 @@ namespace GartaTix.LiveUpdate.Business
                         {
                             fileInfo.CurrentSoftForder = CurrentSoft;
                         }
-                        fileInfo.Updated = CopyFile(SystemFilePath.DirDownload + "\\营销工具箱.zip", SystemFilePath.DirBin + "\\营销工具箱.zip", fileInfo.CopyMode);
+                        fileInfo.Updated = CopyFile(Path.Combine(SystemFilePath.DirDownload, "营销工具箱.zip"), Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip"), fileInfo.CopyMode);
                         //--copy成功将下载的文件删除
                         if (fileInfo.Updated)
                         {
-                            File.Delete(SystemFilePath.DirDownload + "\\营销工具箱.zip");
+                            File.Delete(Path.Combine(SystemFilePath.DirDownload, "营销工具箱.zip"));
                         }
-                        UnMakeZipFile(SystemFilePath.DirBin + "\\营销工具箱.zip",
-                              SystemFilePath.DirBin + "\\营销工具箱.zip", null);
-                        File.Delete(SystemFilePath.DirBin + "\\营销工具箱.zip");
+                        UnMakeZipFile(Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip"),
+                              Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip"), null);
+                        File.Delete(Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip"));
                         i += 1;
                         LogShow.Debug("LiveUpdate 更新文件完成。");
 
