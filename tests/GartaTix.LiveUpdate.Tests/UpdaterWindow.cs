@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -15,15 +16,41 @@ namespace GartaTix.LiveUpdate.Tests
     /// </summary>
     internal sealed class UpdaterWindow
     {
-        private readonly Thread thread;
+        //--程序只有一个画面线程，测试也让所有画面在同一个线程上依次运行
+        private static readonly BlockingCollection<Action> starts = StartWindowThread();
+        private readonly ManualResetEvent closed = new ManualResetEvent(false);
 
-        internal UpdaterWindow(ThreadStart start)
+        internal UpdaterWindow(Action start)
         {
             LiveUpdateProgram.Controller = null;
-            thread = new Thread(start);
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
+            starts.Add(() =>
+            {
+                try
+                {
+                    start();
+                }
+                finally
+                {
+                    closed.Set();
+                }
+            });
             WaitUntil(() => Form != null && Form.IsHandleCreated);
+        }
+
+        private static BlockingCollection<Action> StartWindowThread()
+        {
+            BlockingCollection<Action> queue = new BlockingCollection<Action>();
+            Thread thread = new Thread(() =>
+            {
+                foreach (Action start in queue.GetConsumingEnumerable())
+                {
+                    start();
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            return queue;
         }
 
         internal static UpdaterWindow Run(string soft, string current, string support, string url)
@@ -41,32 +68,34 @@ namespace GartaTix.LiveUpdate.Tests
             get { return LiveUpdateProgram.Controller == null ? null : LiveUpdateProgram.Controller.StatusForm; }
         }
 
+        private T OnForm<T>(Func<Control, T> read, string controlName)
+        {
+            return (T)Form.Invoke(new Func<T>(() => read(Form.Controls.Find(controlName, true)[0])));
+        }
+
+        internal bool Shows(string buttonName)
+        {
+            return OnForm(control => control.Visible, buttonName);
+        }
+
         /// <summary>
         /// 等到按钮显示出来，返回画面上的文字
         /// </summary>
         internal string TextWith(string buttonName)
         {
-            WaitUntil(() => (bool)Form.Invoke(new Func<bool>(() => Form.Controls.Find(buttonName, true)[0].Visible)));
-            return (string)Form.Invoke(new Func<string>(() => Form.Controls.Find("messageLabel", true)[0].Text));
-        }
-
-        internal bool Shows(string buttonName)
-        {
-            return (bool)Form.Invoke(new Func<bool>(() => Form.Controls.Find(buttonName, true)[0].Visible));
+            WaitUntil(() => Shows(buttonName));
+            return OnForm(control => control.Text, "messageLabel");
         }
 
         internal void Click(string buttonName)
         {
-            TextWith(buttonName);
-            Form.Invoke(new MethodInvoker(() => ((Button)Form.Controls.Find(buttonName, true)[0]).PerformClick()));
+            WaitUntil(() => Shows(buttonName));
+            OnForm(control => { ((Button)control).PerformClick(); return true; }, buttonName);
         }
 
-        /// <summary>
-        /// 画面关闭、线程结束
-        /// </summary>
         internal void WaitClosed()
         {
-            Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "the window did not close");
+            Assert.True(closed.WaitOne(TimeSpan.FromSeconds(60)), "the window did not close");
         }
 
         internal static void WaitUntil(Func<bool> condition)

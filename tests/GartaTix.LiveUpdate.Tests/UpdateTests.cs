@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using GartaTix.Utility.Conf;
+using ICSharpCode.SharpZipLib.Zip;
+using Xunit;
+
+namespace GartaTix.LiveUpdate.Tests
+{
+    public class UpdateTests : IDisposable
+    {
+        private readonly string serverDir = Path.Combine(Path.GetTempPath(), "LiveUpdateServer" + Guid.NewGuid().ToString("N"));
+        private readonly string toolDir = Path.Combine(SystemFilePath.DirBin, "营销工具箱");
+        private readonly string systemConfig = File.ReadAllText(SystemFilePath.FilePathSystemConfigSetting);
+        private readonly string clientSofts = File.ReadAllText(SystemFilePath.FilePathClientSoftsVersion);
+
+        public UpdateTests()
+        {
+            Directory.CreateDirectory(serverDir);
+        }
+
+        public void Dispose()
+        {
+            File.WriteAllText(SystemFilePath.FilePathSystemConfigSetting, systemConfig);
+            File.WriteAllText(SystemFilePath.FilePathClientSoftsVersion, clientSofts);
+            File.Delete(SystemFilePath.FilePathLiveUpdates);
+            File.Delete(Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip"));
+            foreach (string dir in new[] { toolDir, SystemFilePath.DirDownload, serverDir })
+            {
+                if (Directory.Exists(dir))
+                {
+                    Directory.Delete(dir, true);
+                }
+            }
+        }
+
+        private string Zip(string path, string entryName)
+        {
+            using (ZipOutputStream zip = new ZipOutputStream(File.Create(path)))
+            {
+                zip.PutNextEntry(new ZipEntry(entryName));
+                byte[] data = Encoding.UTF8.GetBytes(entryName);
+                zip.Write(data, 0, data.Length);
+            }
+            return new Uri(path).AbsoluteUri;
+        }
+
+        private string Version(string serverVersion, string entryName, string copyMode)
+        {
+            return "<SoftVersion><ServerVersion>" + serverVersion + "</ServerVersion><UpdateFiles><UpdateFile><FileName>" + entryName + ".zip</FileName>"
+                + "<FilePath>" + Zip(Path.Combine(serverDir, entryName + ".zip"), entryName) + "</FilePath>" + copyMode + "</UpdateFile></UpdateFiles></SoftVersion>";
+        }
+
+        /// <summary>
+        /// 启动升级程序，在确认画面按“更新”，等到画面关闭
+        /// </summary>
+        private void Update(string soft, params string[] versions)
+        {
+            string url = UpdaterWindow.WriteLiveUpdates(serverDir, "<UpdateInfo><SoftName>" + soft + "</SoftName><SoftVersions>" + string.Concat(versions) + "</SoftVersions></UpdateInfo>");
+            UpdaterWindow window = UpdaterWindow.Run(soft, "1.0.0.1", "1.0.0.2", url);
+            window.Click("updateButton");
+            window.WaitClosed();
+        }
+
+        private string[] Unpacked()
+        {
+            return Directory.Exists(toolDir) ? Directory.GetFiles(toolDir).Select(Path.GetFileName).OrderBy(name => name).ToArray() : new string[0];
+        }
+
+        private static string MainProgramVersion()
+        {
+            return XDocument.Load(SystemFilePath.FilePathSystemConfigSetting).Root.Element("SystemInfo").Element("Version").Value;
+        }
+
+        [Fact]
+        public void UpdateUnpacksTheNewerVersionsAndRecordsTheMainProgramsVersion()
+        {
+            Update("GartaTix", Version("1.0.0.3", "a.txt", ""), Version("1.0.0.2", "b.txt", ""), Version("1.0.0.1", "c.txt", ""));
+
+            Assert.Equal(new[] { "a.txt", "b.txt" }, Unpacked());
+            Assert.Equal("a.txt", File.ReadAllText(Path.Combine(toolDir, "a.txt")));
+            Assert.False(File.Exists(Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip")));
+            Assert.Empty(Directory.GetFiles(SystemFilePath.DirDownload));
+            Assert.False(File.Exists(SystemFilePath.FilePathLiveUpdates));
+            Assert.Equal("1.0.0.3", MainProgramVersion());
+        }
+
+        [Fact]
+        public void AnotherSoftsVersionIsRecordedInTheClientSoftsFile()
+        {
+            Update("营销工具箱", Version("1.0.0.3", "a.txt", ""));
+
+            XElement soft = XDocument.Load(SystemFilePath.FilePathClientSoftsVersion).Root.Elements("Soft").Single();
+            Assert.Equal("营销工具箱", (string)soft.Attribute("Name"));
+            Assert.Equal("1.0.0.2", (string)soft.Attribute("Version"));
+            Assert.Equal("1", (string)soft.Attribute("Flag"));
+            Assert.Equal("1.0.0.1", MainProgramVersion());
+        }
+
+        [Theory]
+        [InlineData("DownOnly", false, new string[0])]
+        [InlineData("CreateOnly", true, new[] { "old.txt" })]
+        [InlineData("OverWrite", false, new string[0])]
+        [InlineData("OverWrite", true, new[] { "new.txt" })]
+        public void TheCopyModeDecidesWhatIsUnpacked(string copyMode, bool targetExists, string[] unpacked)
+        {
+            if (targetExists)
+            {
+                Zip(Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip"), "old.txt");
+            }
+            Update("GartaTix", Version("1.0.0.2", "new.txt", "<CopyMode>" + copyMode + "</CopyMode>"));
+
+            Assert.Equal(unpacked, Unpacked());
+            Assert.Equal("1.0.0.2", MainProgramVersion());
+        }
+
+        [Fact]
+        public void AFailedDownloadRecordsNoVersion()
+        {
+            Update("GartaTix", Version("1.0.0.3", "a.txt", "").Replace("a.txt.zip</FilePath>", "missing.zip</FilePath>"));
+
+            Assert.True(LiveUpdateProgram.Controller.NeedRefresh);
+            Assert.Empty(Unpacked());
+            Assert.True(File.Exists(SystemFilePath.FilePathLiveUpdates));
+            Assert.Equal("1.0.0.1", MainProgramVersion());
+        }
+    }
+}
