@@ -13,8 +13,6 @@ namespace GartaTix.LiveUpdate.Tests
             + "<SoftVersion><ServerVersion>1.0.0.2</ServerVersion><MustUpdate>false</MustUpdate></SoftVersion>"
             + "</SoftVersions></UpdateInfo>";
 
-        private readonly string serverDir = Path.Combine(Path.GetTempPath(), "LiveUpdateServer" + Guid.NewGuid().ToString("N"));
-
         [Fact]
         public void StartShowsTheNewestVersionAndASecondCopyReturnsAtOnce()
         {
@@ -49,7 +47,7 @@ namespace GartaTix.LiveUpdate.Tests
         [InlineData("OtherSoft", "1.0.0.2", "检查更新失败，请稍后再试。")]
         public void CheckEndsInTheCompleteView(string soft, string support, string message)
         {
-            string url = UpdaterWindow.WriteLiveUpdates(serverDir, string.Format(Versions, "false"));
+            string url = UpdaterWindow.WriteLiveUpdates(string.Format(Versions, "false"));
             UpdaterWindow window = UpdaterWindow.Run(soft, "1.0.0.1", support, url);
             Assert.Equal(message, window.TextWith("closeButton"));
             window.Click("closeButton");
@@ -59,7 +57,7 @@ namespace GartaTix.LiveUpdate.Tests
         [Fact]
         public void ADownloadThatFailsEndsInFaild()
         {
-            UpdaterWindow window = UpdaterWindow.Run("GartaTix", "1.0.0.1", "1.0.0.2", new Uri(Path.Combine(serverDir, "LiveUpdates.xml")).AbsoluteUri);
+            UpdaterWindow window = UpdaterWindow.Run("GartaTix", "1.0.0.1", "1.0.0.2", new Uri(Path.Combine(UpdaterWindow.ServerDir, "missing.xml")).AbsoluteUri);
             Assert.Equal("检查更新失败，请稍后再试。", window.TextWith("closeButton"));
             window.Click("closeButton");
             window.WaitClosed();
@@ -68,7 +66,7 @@ namespace GartaTix.LiveUpdate.Tests
         [Fact]
         public void ANewerVersionAsksTheUserWhoMayDecline()
         {
-            string url = UpdaterWindow.WriteLiveUpdates(serverDir, string.Format(Versions, "false"));
+            string url = UpdaterWindow.WriteLiveUpdates(string.Format(Versions, "false"));
             UpdaterWindow window = UpdaterWindow.Run("GartaTix", "1.0.0.1", "1.0.0.2", url);
             Assert.Equal("发现新版本，是否现在更新？", window.TextWith("updateButton"));
             window.Click("cancelButton");
@@ -79,7 +77,7 @@ namespace GartaTix.LiveUpdate.Tests
         [Fact]
         public void AMustUpdateVersionOffersNoCancel()
         {
-            string url = UpdaterWindow.WriteLiveUpdates(serverDir, string.Format(Versions, "true"));
+            string url = UpdaterWindow.WriteLiveUpdates(string.Format(Versions, "true"));
             UpdaterWindow window = UpdaterWindow.Run("GartaTix", "1.0.0.1", "1.0.0.2", url);
             Assert.Equal("发现必须安装的新版本，请更新后再使用。", window.TextWith("updateButton"));
             Assert.False(window.Shows("cancelButton"));

@@ -11,14 +11,13 @@ namespace GartaTix.LiveUpdate.Tests
 {
     public class UpdateTests : IDisposable
     {
-        private readonly string serverDir = Path.Combine(Path.GetTempPath(), "LiveUpdateServer" + Guid.NewGuid().ToString("N"));
         private readonly string toolDir = Path.Combine(SystemFilePath.DirBin, "营销工具箱");
         private readonly string systemConfig = File.ReadAllText(SystemFilePath.FilePathSystemConfigSetting);
         private readonly string clientSofts = File.ReadAllText(SystemFilePath.FilePathClientSoftsVersion);
 
         public UpdateTests()
         {
-            Directory.CreateDirectory(serverDir);
+            Directory.CreateDirectory(UpdaterWindow.ServerDir);
         }
 
         public void Dispose()
@@ -27,7 +26,7 @@ namespace GartaTix.LiveUpdate.Tests
             File.WriteAllText(SystemFilePath.FilePathClientSoftsVersion, clientSofts);
             File.Delete(SystemFilePath.FilePathLiveUpdates);
             File.Delete(Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip"));
-            foreach (string dir in new[] { toolDir, SystemFilePath.DirDownload, serverDir })
+            foreach (string dir in new[] { toolDir, SystemFilePath.DirDownload, UpdaterWindow.ServerDir })
             {
                 if (Directory.Exists(dir))
                 {
@@ -50,7 +49,7 @@ namespace GartaTix.LiveUpdate.Tests
         private string Version(string serverVersion, string entryName, string copyMode)
         {
             return "<SoftVersion><ServerVersion>" + serverVersion + "</ServerVersion><UpdateFiles><UpdateFile><FileName>" + entryName + ".zip</FileName>"
-                + "<FilePath>" + Zip(Path.Combine(serverDir, entryName + ".zip"), entryName) + "</FilePath>" + copyMode + "</UpdateFile></UpdateFiles></SoftVersion>";
+                + "<FilePath>" + Zip(Path.Combine(UpdaterWindow.ServerDir, entryName + ".zip"), entryName) + "</FilePath>" + copyMode + "</UpdateFile></UpdateFiles></SoftVersion>";
         }
 
         /// <summary>
@@ -58,7 +57,7 @@ namespace GartaTix.LiveUpdate.Tests
         /// </summary>
         private void Update(string soft, params string[] versions)
         {
-            string url = UpdaterWindow.WriteLiveUpdates(serverDir, "<UpdateInfo><SoftName>" + soft + "</SoftName><SoftVersions>" + string.Concat(versions) + "</SoftVersions></UpdateInfo>");
+            string url = UpdaterWindow.WriteLiveUpdates("<UpdateInfo><SoftName>" + soft + "</SoftName><SoftVersions>" + string.Concat(versions) + "</SoftVersions></UpdateInfo>");
             UpdaterWindow window = UpdaterWindow.Run(soft, "1.0.0.1", "1.0.0.2", url);
             window.Click("updateButton");
             window.WaitClosed();

@@ -108,10 +108,15 @@ namespace GartaTix.LiveUpdate.Tests
             }
         }
 
-        internal static string WriteLiveUpdates(string dir, string updateInfos)
+        /// <summary>
+        /// 测试用的升级服务器文件夹，以 file:// URL 提供
+        /// </summary>
+        internal static readonly string ServerDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server");
+
+        internal static string WriteLiveUpdates(string updateInfos)
         {
-            Directory.CreateDirectory(dir);
-            string path = Path.Combine(dir, "LiveUpdates.xml");
+            Directory.CreateDirectory(ServerDir);
+            string path = Path.Combine(ServerDir, "LiveUpdates.xml");
             File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"utf-8\"?><Updates><UpdateInfos>" + updateInfos + "</UpdateInfos></Updates>");
             return new Uri(path).AbsoluteUri;
         }
