@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using GartaTix.Utility.Conf;
 
 namespace GartaTix.Utility
 {
@@ -20,7 +21,7 @@ namespace GartaTix.Utility
         {
             lock (logLocker)
             {
-                string logDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
+                string logDir = Path.Combine(SystemFilePath.DirBin, "Log");
                 Directory.CreateDirectory(logDir);
                 File.AppendAllText(Path.Combine(logDir, loggerName + ".log"),
                     DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + level + "] " + message + (ex == null ? "" : " " + ex) + Environment.NewLine);

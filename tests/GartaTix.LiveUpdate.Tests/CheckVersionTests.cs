@@ -16,7 +16,7 @@ namespace GartaTix.LiveUpdate.Tests
         [Fact]
         public void StartShowsTheNewestVersionAndASecondCopyReturnsAtOnce()
         {
-            string logPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", "LiveUpdate.log");
+            string logPath = Path.Combine(GartaTix.Utility.Conf.SystemFilePath.DirBin, "Log", "LiveUpdate.log");
             MethodInfo main = typeof(LiveUpdateProgram).Assembly.EntryPoint;
             string[] args = { "GartaTix", "1.0.0.2", "1.0.0.2", "file:///nowhere/LiveUpdates.xml" };
 
