@@ -28,8 +28,9 @@ namespace GartaTix.LiveUpdate.Business
 
         public static int Compare(APPVersionInfo versionA, APPVersionInfo versionB)
         {
-            long versionANo = versionA.Revision + versionA.Build * 100 + versionA.Minor * 10000 + versionA.Major * 1000000;
-            long versionBNo = versionB.Revision + versionB.Build * 100 + versionB.Minor * 10000 + versionB.Major * 1000000;
+            //--从主版本起取第一个不同的部分进行比较
+            long versionANo = versionA.Major != versionB.Major ? versionA.Major : versionA.Minor != versionB.Minor ? versionA.Minor : versionA.Build != versionB.Build ? versionA.Build : versionA.Revision;
+            long versionBNo = versionA.Major != versionB.Major ? versionB.Major : versionA.Minor != versionB.Minor ? versionB.Minor : versionA.Build != versionB.Build ? versionB.Build : versionB.Revision;
 
             if (versionANo < versionBNo)
             {
@@ -73,7 +74,7 @@ namespace GartaTix.LiveUpdate.Business
 
             APPVersionInfo objOther = obj as APPVersionInfo;
 
-            if (objOther.GetHashCode() == this.GetHashCode())
+            if (objOther.Major == Major && objOther.Minor == Minor && objOther.Build == Build && objOther.Revision == Revision)
             {
                 return true;
             }
