@@ -288,7 +288,7 @@ namespace GartaTix.LiveUpdate.Business
 
         private bool InitLiveUpdateInfoList()
         {
-            if (!File.Exists(SystemFilePath.FilePathLiveUpdates))
+            if (!File.Exists(versionFilePath))
             {
                 return false;
             }
@@ -386,10 +386,16 @@ namespace GartaTix.LiveUpdate.Business
                     string fileName = System.IO.Path.GetFileName(theEntry.Name);       //    得到该文件名                                                       
                     pathToZip = pathToZip.Replace(":", "$");
                     //完全拼接出文件所在文件夹的完全路径
-                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(directoryName, "营销工具箱"));
+                    string entryDirectory = System.IO.Path.GetFullPath(System.IO.Path.Combine(directoryName, "营销工具箱", pathToZip));
+                    //--只解压到营销工具箱文件夹之内
+                    if (!(entryDirectory + System.IO.Path.DirectorySeparatorChar).StartsWith(System.IO.Path.GetFullPath(System.IO.Path.Combine(directoryName, "营销工具箱")) + System.IO.Path.DirectorySeparatorChar))
+                    {
+                        throw new Exception("文件不在营销工具箱文件夹之内：" + theEntry.Name);
+                    }
+                    System.IO.Directory.CreateDirectory(entryDirectory);
                     if (fileName != String.Empty) //如果不是文件夹而是文件，则开始解压
                     {
-                        using (System.IO.FileStream fs = System.IO.File.Create(System.IO.Path.Combine(directoryName, "营销工具箱", fileName)))
+                        using (System.IO.FileStream fs = System.IO.File.Create(System.IO.Path.Combine(entryDirectory, fileName)))
                         {
                             int size = 2048;
                             byte[] data = new byte[size];
@@ -471,8 +477,12 @@ namespace GartaTix.LiveUpdate.Business
                         {
                             File.Delete(Path.Combine(SystemFilePath.DirDownload, "营销工具箱.zip"));
                         }
-                        UnMakeZipFile(Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip"),
-                              Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip"), null);
+                        //--复制过来的文件解压失败时视为未更新
+                        if (UnMakeZipFile(Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip"),
+                              Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip"), null) != "" && File.Exists(Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip")))
+                        {
+                            fileInfo.Updated = false;
+                        }
                         File.Delete(Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip"));
                         i += 1;
                         LogShow.Debug("LiveUpdate 更新文件完成。");
@@ -656,7 +666,8 @@ namespace GartaTix.LiveUpdate.Business
             List<string> runApp = CheckBTPTools();
             while (runApp.Count > 0)
             {
-                string upProcess = string.Join("/n", runApp.ToArray());
+                string upProcess = string.Join("\n", runApp.ToArray());
+                MessageBox.Show(string.Format("以下程序正在运行，请关闭后按确定继续升级：\n{0}", upProcess), "提示");
                 Thread.Sleep(1000);
                 runApp = CheckBTPTools();
             }

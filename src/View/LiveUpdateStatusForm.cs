@@ -137,7 +137,7 @@ namespace GartaTix.LiveUpdate.View
                 case "Faild":
                     return "检查更新失败，请稍后再试。";
                 case "Complete":
-                    return "更新完成。";
+                    return "更新结束。";
                 default:
                     return "服务器上没有新的版本。";
             }

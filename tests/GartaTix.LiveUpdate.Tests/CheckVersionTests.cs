@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using GartaTix.LiveUpdate.Business;
+using GartaTix.Utility.Conf;
 using Xunit;
 
 namespace GartaTix.LiveUpdate.Tests
@@ -54,13 +55,17 @@ namespace GartaTix.LiveUpdate.Tests
             window.WaitClosed();
         }
 
-        [Fact]
-        public void ADownloadThatFailsEndsInFaild()
+        [Theory]
+        [InlineData("file:///nowhere/LiveUpdates.xml")]
+        [InlineData("")]
+        public void ADownloadThatFailsEndsInFaildAndLeavesAnOlderListUnread(string url)
         {
-            UpdaterWindow window = UpdaterWindow.Run("GartaTix", "1.0.0.1", "1.0.0.2", new Uri(Path.Combine(UpdaterWindow.ServerDir, "missing.xml")).AbsoluteUri);
+            File.Copy(new Uri(UpdaterWindow.WriteLiveUpdates(string.Format(Versions, "false"))).LocalPath, SystemFilePath.FilePathLiveUpdates, true);
+            UpdaterWindow window = UpdaterWindow.Run("GartaTix", "1.0.0.1", "1.0.0.2", url);
             Assert.Equal("检查更新失败，请稍后再试。", window.TextWith("closeButton"));
             window.Click("closeButton");
             window.WaitClosed();
+            File.Delete(SystemFilePath.FilePathLiveUpdates);
         }
 
         [Fact]

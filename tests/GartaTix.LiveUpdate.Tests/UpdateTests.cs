@@ -1,7 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using GartaTix.Utility.Conf;
 using ICSharpCode.SharpZipLib.Zip;
@@ -37,6 +39,7 @@ namespace GartaTix.LiveUpdate.Tests
 
         private string Zip(string path, string entryName)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
             using (ZipOutputStream zip = new ZipOutputStream(File.Create(path)))
             {
                 zip.PutNextEntry(new ZipEntry(entryName));
@@ -53,14 +56,19 @@ namespace GartaTix.LiveUpdate.Tests
         }
 
         /// <summary>
-        /// 启动升级程序，在确认画面按“更新”，等到画面关闭
+        /// 启动升级程序，在确认画面按“更新”
         /// </summary>
-        private void Update(string soft, params string[] versions)
+        private UpdaterWindow StartUpdate(string soft, params string[] versions)
         {
             string url = UpdaterWindow.WriteLiveUpdates("<UpdateInfo><SoftName>" + soft + "</SoftName><SoftVersions>" + string.Concat(versions) + "</SoftVersions></UpdateInfo>");
             UpdaterWindow window = UpdaterWindow.Run(soft, "1.0.0.1", "1.0.0.2", url);
             window.Click("updateButton");
-            window.WaitClosed();
+            return window;
+        }
+
+        private void Update(string soft, params string[] versions)
+        {
+            StartUpdate(soft, versions).WaitClosed();
         }
 
         private string[] Unpacked()
@@ -76,10 +84,11 @@ namespace GartaTix.LiveUpdate.Tests
         [Fact]
         public void UpdateUnpacksTheNewerVersionsAndRecordsTheMainProgramsVersion()
         {
-            Update("GartaTix", Version("1.0.0.3", "a.txt", ""), Version("1.0.0.2", "b.txt", ""), Version("1.0.0.1", "c.txt", ""));
+            Update("GartaTix", Version("1.0.0.3", "a.txt", ""), Version("1.0.0.2", "sub/a.txt", ""), Version("1.0.0.1", "c.txt", ""));
 
-            Assert.Equal(new[] { "a.txt", "b.txt" }, Unpacked());
+            Assert.Equal(new[] { "a.txt" }, Unpacked());
             Assert.Equal("a.txt", File.ReadAllText(Path.Combine(toolDir, "a.txt")));
+            Assert.Equal("sub/a.txt", File.ReadAllText(Path.Combine(toolDir, "sub", "a.txt")));
             Assert.False(File.Exists(Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip")));
             Assert.Empty(Directory.GetFiles(SystemFilePath.DirDownload));
             Assert.False(File.Exists(SystemFilePath.FilePathLiveUpdates));
@@ -115,10 +124,23 @@ namespace GartaTix.LiveUpdate.Tests
             Assert.Equal("1.0.0.2", MainProgramVersion());
         }
 
-        [Fact]
-        public void AFailedDownloadRecordsNoVersion()
+        [Theory]
+        [InlineData("missing.zip")]
+        [InlineData("bad.zip")]
+        public void AFailedFileRecordsNoVersionAndTheUserIsAskedToCloseTheMainProgram(string filePath)
         {
-            Update("GartaTix", Version("1.0.0.3", "a.txt", "").Replace("a.txt.zip</FilePath>", "missing.zip</FilePath>"));
+            File.WriteAllText(Path.Combine(UpdaterWindow.ServerDir, "bad.zip"), "not a zip");
+            //--名字以主程序名开头、正在运行的程序
+            string mainProgram = Path.Combine(UpdaterWindow.ServerDir, "GartaTixMain");
+            File.Copy("/bin/sleep", mainProgram);
+            Process main = Process.Start(mainProgram, "60");
+            UpdaterWindow window = StartUpdate("GartaTix", Version("1.0.0.3", "a.txt", "").Replace("a.txt.zip</FilePath>", filePath + "</FilePath>"));
+            Form message = null;
+            UpdaterWindow.WaitUntil(() => (message = (Form)window.Form.Invoke(new Func<Form>(() => Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Text == "提示")))) != null);
+            main.Kill();
+            main.WaitForExit();
+            message.Invoke(new Action(message.Close));
+            window.WaitClosed();
 
             Assert.True(LiveUpdateProgram.Controller.NeedRefresh);
             Assert.Empty(Unpacked());
