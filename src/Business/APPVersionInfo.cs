@@ -29,8 +29,15 @@ namespace GartaTix.LiveUpdate.Business
         public static int Compare(APPVersionInfo versionA, APPVersionInfo versionB)
         {
             //--从主版本起取第一个不同的部分进行比较
-            long versionANo = versionA.Major != versionB.Major ? versionA.Major : versionA.Minor != versionB.Minor ? versionA.Minor : versionA.Build != versionB.Build ? versionA.Build : versionA.Revision;
-            long versionBNo = versionA.Major != versionB.Major ? versionB.Major : versionA.Minor != versionB.Minor ? versionB.Minor : versionA.Build != versionB.Build ? versionB.Build : versionB.Revision;
+            int[] partsA = { versionA.Major, versionA.Minor, versionA.Build, versionA.Revision };
+            int[] partsB = { versionB.Major, versionB.Minor, versionB.Build, versionB.Revision };
+            int part = 0;
+            while (part < partsA.Length - 1 && partsA[part] == partsB[part])
+            {
+                part++;
+            }
+            long versionANo = partsA[part];
+            long versionBNo = partsB[part];
 
             if (versionANo < versionBNo)
             {
