@@ -94,7 +94,7 @@ namespace GartaTix.LiveUpdate.Business
                 }
                 else
                 {
-                    if (CompareVersion(LiveUpdateProgram.Controller.CurrentVersion, LiveUpdateProgram.Controller.ServerSupportVersion))
+                    if (IsNewerVersion(LiveUpdateProgram.Controller.CurrentVersion, LiveUpdateProgram.Controller.ServerSupportVersion))
                     {
                         LiveUpdateProgram.Controller.NeedLiveUpdate = false;
                         LiveUpdateProgram.Controller.StatusForm.LiveUpdateViewState = LiveUpdateViewState.Complete;                        
@@ -104,8 +104,8 @@ namespace GartaTix.LiveUpdate.Business
                     {
                         LiveUpdateProgram.Controller.StatusForm.LiveUpdateViewState = LiveUpdateViewState.Status;
                         //进行版本检查
-                        Thread tt = new Thread(new ThreadStart(CheckVersionThread));
-                        tt.Start();
+                        Thread checkThread = new Thread(new ThreadStart(CheckVersionThread));
+                        checkThread.Start();
                     }
                 }
                 Application.Run(statusForm);
@@ -234,11 +234,11 @@ namespace GartaTix.LiveUpdate.Business
         {
             LiveUpdateCheckState result = LiveUpdateCheckState.NeedNotUpdate;
 
-            foreach (SoftVersion builder in LiveUpdateProgram.Controller.LiveUpdateInfoList)
+            foreach (SoftVersion version in LiveUpdateProgram.Controller.LiveUpdateInfoList)
             {
-                if (CompareVersion(builder.ServerVersion, LiveUpdateProgram.Controller.CurrentVersion) && CompareVersion2(builder.ServerVersion, LiveUpdateProgram.Controller.ServerSupportVersion))
+                if (IsNewerVersion(version.ServerVersion, LiveUpdateProgram.Controller.CurrentVersion) && IsSameOrNewerVersion(version.ServerVersion, LiveUpdateProgram.Controller.ServerSupportVersion))
                 {
-                    if (builder.MustUpdate)
+                    if (version.MustUpdate)
                     {
                         result = LiveUpdateCheckState.MustUpdate;
                         break;
@@ -253,20 +253,14 @@ namespace GartaTix.LiveUpdate.Business
             return result;
         }
 
-        private static bool CompareVersion(string serverVersion, string appVersion)
+        private static bool IsNewerVersion(string version, string baseVersion)
         {
-            APPVersionInfo info = new APPVersionInfo(serverVersion);
-            APPVersionInfo info2 = new APPVersionInfo(appVersion);
-
-            return (APPVersionInfo.Compare(info2, info) > 0);
+            return APPVersionInfo.Compare(new APPVersionInfo(baseVersion), new APPVersionInfo(version)) > 0;
         }
 
-        private static bool CompareVersion2(string serverVersion, string appVersion)
+        private static bool IsSameOrNewerVersion(string version, string baseVersion)
         {
-            APPVersionInfo info = new APPVersionInfo(serverVersion);
-            APPVersionInfo info2 = new APPVersionInfo(appVersion);
-
-            return (APPVersionInfo.Compare(info2, info) >= 0);
+            return APPVersionInfo.Compare(new APPVersionInfo(baseVersion), new APPVersionInfo(version)) >= 0;
         }
 
         private string GetUpdateFileFromServer()
@@ -294,10 +288,10 @@ namespace GartaTix.LiveUpdate.Business
             }
             XmlEntityProvider provider = new XmlEntityProvider();
             //读取自动更新文件，对应的当前的软软件的需要更新文件的信息
-            List<Updates> dbList = provider.Read<Updates>(SystemFilePath.FilePathLiveUpdates, System.Text.Encoding.UTF8, false);
+            List<Updates> updatesList = provider.Read<Updates>(SystemFilePath.FilePathLiveUpdates, System.Text.Encoding.UTF8, false);
 
             bool find = false;
-            foreach (Updates info in dbList)
+            foreach (Updates info in updatesList)
             {
                 foreach (UpdateInfo updateInfo in info.UpdateInfos)
                 {
@@ -326,7 +320,7 @@ namespace GartaTix.LiveUpdate.Business
         #endregion
 
         #region 文件处理
-        public static bool CalculateDowdloadFile()
+        public static bool CalculateDownloadFile()
         {
             bool result = false;
             try
@@ -335,7 +329,7 @@ namespace GartaTix.LiveUpdate.Business
                 LiveUpdateProgram.Controller.LiveUpdateFileInfoList = new List<UpdateFile>();
                 foreach (SoftVersion version in LiveUpdateProgram.Controller.LiveUpdateInfoList)
                 {
-                    if (CompareVersion(version.ServerVersion, LiveUpdateProgram.Controller.CurrentVersion) && CompareVersion2(version.ServerVersion, LiveUpdateProgram.Controller.ServerSupportVersion))
+                    if (IsNewerVersion(version.ServerVersion, LiveUpdateProgram.Controller.CurrentVersion) && IsSameOrNewerVersion(version.ServerVersion, LiveUpdateProgram.Controller.ServerSupportVersion))
                     {
                         if (version.UpdateFiles != null)
                         {
@@ -442,8 +436,8 @@ namespace GartaTix.LiveUpdate.Business
                     LogShow.Debug("LiveUpdate DoWork Start。");
 
                     System.Threading.Thread.Sleep(2000);
-                    WebClientUtil webRequest = new WebClientUtil();
-                    CalculateDowdloadFile();
+                    WebClientUtil webClient = new WebClientUtil();
+                    CalculateDownloadFile();
                     int i = 1;
                     int count = LiveUpdateProgram.Controller.LiveUpdateFileInfoList.Count; ;
                     float percent = 0;
@@ -456,7 +450,7 @@ namespace GartaTix.LiveUpdate.Business
                             Directory.CreateDirectory(SystemFilePath.DirDownload);
                         }
 
-                        webRequest.DownloadFile(fileInfo.FilePath, Path.Combine(SystemFilePath.DirDownload, "营销工具箱.zip"));
+                        webClient.DownloadFile(fileInfo.FilePath, Path.Combine(SystemFilePath.DirDownload, "营销工具箱.zip"));
                         #region 进度提示
 
                         percent = i * 100 / count;
@@ -469,7 +463,7 @@ namespace GartaTix.LiveUpdate.Business
 
                         if (CurrentSoft != ServiceLocator.CurrentSystemInfo.SystemInfo.Name)//非主程序的时候需要设置目标文件夹
                         {
-                            fileInfo.CurrentSoftForder = CurrentSoft;
+                            fileInfo.CurrentSoftFolder = CurrentSoft;
                         }
                         fileInfo.Updated = CopyFile(Path.Combine(SystemFilePath.DirDownload, "营销工具箱.zip"), Path.Combine(SystemFilePath.DirBin, "营销工具箱.zip"), fileInfo.CopyMode);
                         //--copy成功将下载的文件删除
@@ -530,7 +524,7 @@ namespace GartaTix.LiveUpdate.Business
                 LogShow.Debug("LiveUpdate RunWorkerCompleted Start。");
                 LogShow.Info("判断是否存在未更新的文件。");
                 //判断是否有未更新的文件
-                if (LiveUpdateFileInfoList.FindAll(ii => !ii.Updated).Count > 0)//有需要跟新，而未更新的文件
+                if (LiveUpdateFileInfoList.FindAll(file => !file.Updated).Count > 0)//有需要跟新，而未更新的文件
                 {
                     this.NeedRefresh = true;
                     LogShow.Info("存在未更新的文件");
@@ -639,17 +633,17 @@ namespace GartaTix.LiveUpdate.Business
             }
             catch (Exception ex)
             {
-                sendOrPostCallback = delegate(object param0)
+                sendOrPostCallback = delegate(object state)
                 {
                     MessageBox.Show(string.Format("由于软件升级程序正在调用某些{0}请在升级程序结束后手动对{1}进行替换，谢谢！", sourceFileName, sourceFileName), "提示");
                 };
-                syncExec(sendOrPostCallback);
+                SyncExec(sendOrPostCallback);
 
                 LogShow.Info("LiveUpdateController.CopyFiles failed", ex);
                 return false;
             }
         }
-        private static void syncExec(System.Threading.SendOrPostCallback callback)
+        private static void SyncExec(System.Threading.SendOrPostCallback callback)
         {
             try
             {

@@ -17,7 +17,7 @@ namespace GartaTix.LiveUpdate.Tests
         [Fact]
         public void StartShowsTheNewestVersionAndASecondCopyReturnsAtOnce()
         {
-            string logPath = Path.Combine(GartaTix.Utility.Conf.SystemFilePath.DirBin, "Log", "LiveUpdate.log");
+            string logPath = Path.Combine(SystemFilePath.DirBin, "Log", "LiveUpdate.log");
             MethodInfo main = typeof(LiveUpdateProgram).Assembly.EntryPoint;
             string[] args = { "GartaTix", "1.0.0.2", "1.0.0.2", "file:///nowhere/LiveUpdates.xml" };
 
@@ -58,7 +58,7 @@ namespace GartaTix.LiveUpdate.Tests
         [Theory]
         [InlineData("file:///nowhere/LiveUpdates.xml")]
         [InlineData("")]
-        public void ADownloadThatFailsEndsInFaildAndLeavesAnOlderListUnread(string url)
+        public void ADownloadThatFailsEndsInFailedAndLeavesAnOlderListUnread(string url)
         {
             File.Copy(new Uri(UpdaterWindow.WriteLiveUpdates(string.Format(Versions, "false"))).LocalPath, SystemFilePath.FilePathLiveUpdates, true);
             UpdaterWindow window = UpdaterWindow.Run("GartaTix", "1.0.0.1", "1.0.0.2", url);

@@ -39,7 +39,7 @@ namespace GartaTix.EntityCLR.LiveUpdate
         public string FolderType { get; set; }
         public string FilePath { get; set; }
         public LiveUpdateFileCopyMode CopyMode { get; set; }
-        public string CurrentSoftForder { get; set; }
+        public string CurrentSoftFolder { get; set; }
         public bool Updated { get; set; }
     }
 
