@@ -13,7 +13,7 @@ namespace GartaTix.LiveUpdate.Business
         {
             try
             {
-                string[] versions = version.Split(new char[] { '.' });
+                string[] versions = version.Split(Joint);
                 Major = int.Parse(versions[0]);
                 Minor = int.Parse(versions[1]);
                 Build = int.Parse(versions[2]);

@@ -410,7 +410,7 @@ namespace GartaTix.LiveUpdate.Business
             }
             catch (Exception ex)
             {
-                return ex.Message.ToString();
+                return ex.Message;
             }
             finally
             {
@@ -439,8 +439,8 @@ namespace GartaTix.LiveUpdate.Business
                     WebClientUtil webClient = new WebClientUtil();
                     CalculateDownloadFile();
                     int i = 1;
-                    int count = LiveUpdateProgram.Controller.LiveUpdateFileInfoList.Count; ;
-                    float percent = 0;
+                    int count = LiveUpdateProgram.Controller.LiveUpdateFileInfoList.Count;
+                    int percent = 0;
                     foreach (UpdateFile fileInfo in LiveUpdateProgram.Controller.LiveUpdateFileInfoList)
                     {
                         System.Threading.Thread.Sleep(1000);
@@ -454,11 +454,11 @@ namespace GartaTix.LiveUpdate.Business
                         #region 进度提示
 
                         percent = i * 100 / count;
-                        UpgradeProgressInfo info = new UpgradeProgressInfo { File = fileInfo, ProgressPercentage = (int)percent, CurrentFileNumber = i, TotalFileNumber = count, ActionState = DOWNLOADING };
+                        UpgradeProgressInfo info = new UpgradeProgressInfo { File = fileInfo, ProgressPercentage = percent, CurrentFileNumber = i, TotalFileNumber = count, ActionState = DOWNLOADING };
                         LogShow.Debug("LiveUpdate DoWork  ReportProgress :" + percent.ToString());
-                        bw.ReportProgress((int)percent, info);
+                        bw.ReportProgress(percent, info);
                         info.ActionState = COPYING;
-                        bw.ReportProgress((int)percent, info);
+                        bw.ReportProgress(percent, info);
                         #endregion
 
                         if (CurrentSoft != ServiceLocator.CurrentSystemInfo.SystemInfo.Name)//非主程序的时候需要设置目标文件夹
@@ -574,7 +574,6 @@ namespace GartaTix.LiveUpdate.Business
 
         #region 开始复制文件线程控制
         private static System.Threading.SynchronizationContext syncContext = new System.Threading.SynchronizationContext();
-        private static System.Threading.SendOrPostCallback sendOrPostCallback = null;
 
         private static bool CopyFile(string sourceFileName, string destFileName, LiveUpdateFileCopyMode mode)
         {
@@ -633,11 +632,10 @@ namespace GartaTix.LiveUpdate.Business
             }
             catch (Exception ex)
             {
-                sendOrPostCallback = delegate(object state)
+                SyncExec(delegate(object state)
                 {
                     MessageBox.Show(string.Format("由于软件升级程序正在调用某些{0}请在升级程序结束后手动对{1}进行替换，谢谢！", sourceFileName, sourceFileName), "提示");
-                };
-                SyncExec(sendOrPostCallback);
+                });
 
                 LogShow.Info("LiveUpdateController.CopyFiles failed", ex);
                 return false;
