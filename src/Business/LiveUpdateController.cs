@@ -288,7 +288,7 @@ namespace GartaTix.LiveUpdate.Business
             }
             XmlEntityProvider provider = new XmlEntityProvider();
             //读取自动更新文件，对应的当前的软软件的需要更新文件的信息
-            List<Updates> updatesList = provider.Read<Updates>(SystemFilePath.FilePathLiveUpdates, System.Text.Encoding.UTF8, false);
+            List<Updates> updatesList = provider.Read<Updates>(versionFilePath, System.Text.Encoding.UTF8, false);
 
             bool find = false;
             foreach (Updates info in updatesList)
@@ -380,9 +380,10 @@ namespace GartaTix.LiveUpdate.Business
                     string fileName = System.IO.Path.GetFileName(theEntry.Name);       //    得到该文件名                                                       
                     pathToZip = pathToZip.Replace(":", "$");
                     //完全拼接出文件所在文件夹的完全路径
-                    string entryDirectory = System.IO.Path.GetFullPath(System.IO.Path.Combine(directoryName, "营销工具箱", pathToZip));
+                    string toolDirectory = System.IO.Path.GetFullPath(System.IO.Path.Combine(directoryName, "营销工具箱"));
+                    string entryDirectory = System.IO.Path.GetFullPath(System.IO.Path.Combine(toolDirectory, pathToZip));
                     //--只解压到营销工具箱文件夹之内
-                    if (!(entryDirectory + System.IO.Path.DirectorySeparatorChar).StartsWith(System.IO.Path.GetFullPath(System.IO.Path.Combine(directoryName, "营销工具箱")) + System.IO.Path.DirectorySeparatorChar))
+                    if (!(entryDirectory + System.IO.Path.DirectorySeparatorChar).StartsWith(toolDirectory + System.IO.Path.DirectorySeparatorChar))
                     {
                         throw new Exception("文件不在营销工具箱文件夹之内：" + theEntry.Name);
                     }
